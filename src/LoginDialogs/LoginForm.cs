@@ -77,7 +77,7 @@ namespace LoginDialogs
 
 			foreach (IUser user in this.GetUsers())
 			{
-				string displayName = MilleSSO.MilleSSO.P5YXjBwIxd(user);
+				string displayName = MilleSSO.MilleSSO.GetFullNameToDisplay(user);
 				// Add throws ArgumentException on a repeated key, so two users with the same
 				// display name stop construction; the combo box and the draw handler both rely on
 				// names being unique.
@@ -99,7 +99,7 @@ namespace LoginDialogs
 			{
 				// A login is accepted only when this check passes; otherwise the dialog stays open
 				// with no action or password recorded.
-				if (MilleSSO.MilleSSO.MPiX9TUx3Q(this.passwordTextBox.Text))
+				if (MilleSSO.MilleSSO.DoChecksOnLogin(this.passwordTextBox.Text))
 				{
 					this.SetSelectedAction(SelectedAction.Login);
 					this.SetPassword(this.passwordTextBox.Text);
@@ -107,7 +107,7 @@ namespace LoginDialogs
 				}
 				return;
 			}
-			else if (MilleSSO.MilleSSO.NpTXmScqfV(this.GetSelectedUser(), this.GetUserEmail(), false, this.oldPasswordTextBox.Text, this.newPasswordTextBox.Text, this.confirmPasswordTextBox.Text))
+			else if (MilleSSO.MilleSSO.DoChecksOnChangeOrResetPassword(this.GetSelectedUser(), this.GetUserEmail(), false, this.oldPasswordTextBox.Text, this.newPasswordTextBox.Text, this.confirmPasswordTextBox.Text))
 			{
 				this.SetSelectedAction(SelectedAction.ChangePassword);
 				this.SetPassword(this.oldPasswordTextBox.Text);
@@ -165,13 +165,16 @@ namespace LoginDialogs
 		}
 
 		/// <summary>
-		/// Closing with the window's close box reports UserClosing and turns into an Abort with the
-		/// stored password cleared. Closes caused by setting DialogResult keep the action chosen
-		/// before.
+		/// Closing with the window's close box or Cancel reports UserClosing and turns into an Abort
+		/// with the stored password cleared. Closes caused by setting DialogResult to OK keep the
+		/// action chosen before, also under Mono, which reports UserClosing for them too and keeps
+		/// the dialog result for the next showing, so it is cleared here.
 		/// </summary>
 		private void LoginForm_FormClosed(object sender, FormClosedEventArgs e)
 		{
-			if (e.CloseReason.Equals(CloseReason.UserClosing))
+			bool chosen = DialogResult.OK.Equals(this.DialogResult);
+			this.DialogResult = DialogResult.None;
+			if (e.CloseReason.Equals(CloseReason.UserClosing) && !chosen)
 			{
 				this.SetSelectedAction(SelectedAction.Abort);
 				this.SetPassword(string.Empty);
@@ -192,7 +195,7 @@ namespace LoginDialogs
 				// The entry matching the current selection is drawn with the Username found by
 				// position in users, while other entries keep their display name. This holds only
 				// while combo items and users share the same order, which the constructor sets up.
-				string displayText = text.Equals(MilleSSO.MilleSSO.P5YXjBwIxd(this.GetSelectedUser()))
+				string displayText = text.Equals(MilleSSO.MilleSSO.GetFullNameToDisplay(this.GetSelectedUser()))
 					? ((IPdsUser) this.GetUsers()[e.Index]).Username
 					: this.userComboBox.Items[e.Index].ToString();
 				e.DrawBackground();

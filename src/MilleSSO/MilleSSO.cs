@@ -16,6 +16,7 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Windows.Forms;
+using LoginDialogs;
 
 namespace MilleSSO
 {
@@ -163,19 +164,19 @@ namespace MilleSSO
 			while (true)
 			{
 				if (goAhead)
-					loginForm.SetChangePasswordGUI();
+					loginForm.ShowChangePasswordPanel();
 				
 				loginForm.ShowDialog();
-				selectedAction = loginForm.SelectedAction;
+				selectedAction = loginForm.GetSelectedAction();
 
-				lastUsedUser = loginForm.SelectedUser;
+				lastUsedUser = loginForm.GetSelectedUser();
 				returnedPassword = null;
 				string warningMessage = string.Empty;
 
 				if (selectedAction.Equals(SelectedAction.Login))
 				{
 					returnedPassword = DoActionLogin(loginForm, out warningMessage);
-					selectedAction = loginForm.SelectedAction;
+					selectedAction = loginForm.GetSelectedAction();
 					goAhead = SelectedAction.ChangePassword.Equals(selectedAction);
 
 					if (string.IsNullOrWhiteSpace(returnedPassword) && !string.IsNullOrWhiteSpace(warningMessage))
@@ -220,7 +221,7 @@ namespace MilleSSO
 					{
 						try
 						{
-						string username = string.IsNullOrWhiteSpace(loginForm.SsoEmail) ? MilleSSO.GetSsoEmailFromLocal(lastUsedUser) : loginForm.SsoEmail;
+						string username = string.IsNullOrWhiteSpace(loginForm.GetUserEmail()) ? MilleSSO.GetSsoEmailFromLocal(lastUsedUser) : loginForm.GetUserEmail();
 						MilleSSO.SSOToken = am.GetAccessTokenByUserAndPwd(username, returnedPassword, DAO_BASE.SSOAccountManager.CachingMode.Milleserver, ref refToken);
 							MilleSSO.SSORefreshToken = refToken;
 						}
@@ -234,7 +235,7 @@ namespace MilleSSO
 			if (!string.IsNullOrEmpty(MilleSSO.SSOToken))
 			{
 				MilleSSO.SSOTokenCF = lastUsedUser.CodiceFiscale;
-				MilleSSO.SSOTokenEmail = string.IsNullOrWhiteSpace(loginForm.SsoEmail) ? MilleSSO.GetSsoEmailFromLocal(lastUsedUser) : loginForm.SsoEmail;
+				MilleSSO.SSOTokenEmail = string.IsNullOrWhiteSpace(loginForm.GetUserEmail()) ? MilleSSO.GetSsoEmailFromLocal(lastUsedUser) : loginForm.GetUserEmail();
 			}
 
 			return executedAction
@@ -361,9 +362,9 @@ namespace MilleSSO
 
 		private string DoActionLogin(LoginForm loginForm, out string errMsg)
 		{
-			Beans.IUser selectedUser = loginForm.SelectedUser;
-			string localSsoEmail = loginForm.SsoEmail;
-			string password = loginForm.CurrentPassword;
+			Beans.IUser selectedUser = loginForm.GetSelectedUser();
+			string localSsoEmail = loginForm.GetUserEmail();
+			string password = loginForm.GetPassword();
 			ManagerProxy.getInstance().PropertiesManager.setResourceForNation(string.Empty, "ultimo_utente", selectedUser.Username);
 
 			string returnedPassword;
@@ -394,7 +395,7 @@ namespace MilleSSO
 						{
 							returnedPassword = string.Empty;
 							if (DialogResult.Yes.Equals(Eu.Teltaza.MilleCommons.Utility.TopMostMessageBox.Show("La password deve essere rinnovata." + Environment.NewLine + "Vuoi farlo adesso?", "ATTENZIONE", MessageBoxButtons.YesNo, MessageBoxIcon.Asterisk)))
-								loginForm.SelectedAction = SelectedAction.ChangePassword;
+								loginForm.SetSelectedAction(SelectedAction.ChangePassword);
 							else
 								errMsg = "Nessun utente selezionato";
 						}
@@ -415,7 +416,7 @@ namespace MilleSSO
 				string cloudSsoEmail = WEB_GetAndSaveSsoEmailFromCLoud(selectedUser, localSsoEmail, out FailType failType);
 				if (!string.IsNullOrWhiteSpace(cloudSsoEmail) && !cloudSsoEmail.Equals(localSsoEmail))
 				{
-					loginForm.SetSelectedUser();
+					loginForm.UpdateSelectedUser();
 					bool verified = VerifyPassword(selectedUser, cloudSsoEmail, selectedUser.Username, password, out authType, out errorMsg);
 					result = verified ? password : null;
 					if (authType.Equals(AuthType.Cloud) && !verified)
@@ -435,7 +436,7 @@ namespace MilleSSO
 						}
 						else
 						{
-							loginForm.SelectedAction = SelectedAction.Signup;
+							loginForm.SetSelectedAction(SelectedAction.Signup);
 							authType = AuthType.Cloud;
 						}
 					}
@@ -446,11 +447,11 @@ namespace MilleSSO
 
 		private static string DoActionChangePassword(LoginForm loginForm, out string errMsg)
 		{
-			Beans.IUser selectedUser = loginForm.SelectedUser;
-			string localSsoEmail = loginForm.SsoEmail;
-			string password = loginForm.CurrentPassword;
+			Beans.IUser selectedUser = loginForm.GetSelectedUser();
+			string localSsoEmail = loginForm.GetUserEmail();
+			string password = loginForm.GetPassword();
 			string returnedPassword;
-			string newPassword = loginForm.NewPassword;
+			string newPassword = loginForm.GetNewPassword();
 			ManagerProxy.getInstance().PropertiesManager.setResourceForNation(string.Empty, "ultimo_utente", selectedUser.Username);
 
 			bool success = false;
@@ -470,7 +471,7 @@ namespace MilleSSO
 
 			if (returnedPassword != null)
 			{
-				string ssoEmail = authType.Equals(AuthType.Cloud) ? loginForm.SsoEmail : string.Empty;
+				string ssoEmail = authType.Equals(AuthType.Cloud) ? loginForm.GetUserEmail() : string.Empty;
 				success = ChangePassword(selectedUser, ssoEmail, selectedUser.Username, password, newPassword, out errMsg);
 				returnedPassword = success ? newPassword : null;
 			}
@@ -483,7 +484,7 @@ namespace MilleSSO
 				string cloudSsoEmail = WEB_GetAndSaveSsoEmailFromCLoud(selectedUser, localSsoEmail, out FailType failType);
 				if (!string.IsNullOrWhiteSpace(cloudSsoEmail) && !cloudSsoEmail.Equals(localSsoEmail))
 				{
-					loginForm.SetSelectedUser();
+					loginForm.UpdateSelectedUser();
 					success = VerifyPassword(selectedUser, cloudSsoEmail, selectedUser.Username, password, out authType, out errorMsg);
 					result = success ? password : null;
 					if (authType.Equals(AuthType.Cloud) && !success)
@@ -508,8 +509,8 @@ namespace MilleSSO
 		private string DoActionResetPassword(LoginForm loginForm, out string errMsg)
 		{
 			string returnedPassword = string.Empty;
-			Beans.IUser selectedUser = loginForm.SelectedUser;
-			string localSsoEmail = loginForm.SsoEmail;
+			Beans.IUser selectedUser = loginForm.GetSelectedUser();
+			string localSsoEmail = loginForm.GetUserEmail();
 			ManagerProxy.getInstance().PropertiesManager.setResourceForNation(string.Empty, "ultimo_utente", selectedUser.Username);
 
 			if (selectedUser.Tipo.Equals(Eu.Teltaza.MilleCommons.Beans.TipoUtente.UtenteCustomer))
