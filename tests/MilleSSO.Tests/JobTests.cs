@@ -41,5 +41,129 @@ namespace MilleSSO.Tests
             Assert.Equal(2L, Sql("SELECT count(*) FROM log_accessi WHERE userid = 'MED01'"));
             Assert.Equal("0", Sql("SELECT esito FROM log_accessi WHERE userid = 'MED01' ORDER BY id LIMIT 1"));
         }
+
+        private void Fill(Form form, string old, string pwd)
+        {
+            form.Type("oldPasswordTextBox", old);
+            form.Type("newPasswordTextBox", pwd);
+            form.Type("confirmPasswordTextBox", pwd);
+            form.Press("okButton");
+        }
+
+        [Fact]
+        public void OnlineLoginGetsTheTokenFromTheService()
+        {
+            Online("Rossi#2026");
+            Sql("INSERT INTO user_opzioni VALUES ('MED01', 'email_sso', @p0)", Email);
+            string result = RunLogin(false, Login("mrossi", "Rossi#2026"));
+            Assert.Matches("SSOToken=\\w{32}\r?\nSSORefreshToken=\\w{32}\r?\nexecutedAction=Login$", result);
+            Assert.Equal(MilleSSO.DoMd5("ROSSI#2026"), Sql("SELECT parola FROM users"));
+        }
+
+        [Fact]
+        public void FirstLoginRegistersTheOnlineAccount()
+        {
+            Online();
+            string result = RunLogin(false, Login("mrossi", "rossi2026"), Signup(Email, null, "Nuova#2026"), Input("codice", () => Code));
+            Assert.Matches("password=Nuova#2026\r?\nSSOToken=\\w{32}\r?\nSSORefreshToken=\\w{32}\r?\nexecutedAction=Signup$", result);
+            Assert.True(AccountHasPassword("Nuova#2026"));
+            Assert.Equal(Email, Sql("SELECT valore FROM user_opzioni WHERE opzione = 'email_sso'"));
+        }
+
+        [Fact]
+        public void ChangePasswordFromTheDialogStoresTheNewOneLocally()
+        {
+            Online();
+            string result = RunLogin(false, On("LoginForm", form => { form.Press("changePasswordButton"); Fill(form, "rossi2026", "nuova2026"); }),
+                Message("Cambio password effettuato"));
+            Assert.EndsWith("password=nuova2026" + Environment.NewLine + "SSOToken=" + Environment.NewLine + "SSORefreshToken=" + Environment.NewLine + "executedAction=ChangePassword", result);
+            Assert.Equal(MilleSSO.DoMd5("NUOVA2026"), Sql("SELECT parola FROM users"));
+            Assert.Equal("CHANGE_PWD", Sql("SELECT operazione FROM log_accessi ORDER BY id DESC LIMIT 1"));
+        }
+
+        [Fact]
+        public void ProvisionalPasswordIsRenewedAtLogin()
+        {
+            NoCloud(Cf);
+            Sql("UPDATE users SET parola = 'provvisoria', provvisoria_pwd = 'S'");
+            string result = RunLogin(false, Login("mrossi", "provvisoria"), Message("rinnovata", DialogResult.Yes),
+                On("LoginForm", form => Fill(form, "provvisoria", "nuova2026")), Message("Cambio password effettuato"));
+            Assert.EndsWith("executedAction=ChangePassword", result);
+            Assert.Equal("C", Sql("SELECT provvisoria_pwd FROM users"));
+        }
+
+        [Fact]
+        public void ResetPasswordSetsTheNewPasswordOnlineAndLocally()
+        {
+            Online("Rossi#2026");
+            string result = RunLogin(false, On("LoginForm", form => form.Invoke("ResetPasswordLink_LinkClicked")),
+                Signup(null, () => Code, "Nuova#2027"), Message("Cambio password effettuato"));
+            Assert.Matches("password=Nuova#2027\r?\nSSOToken=\\w{32}\r?\nSSORefreshToken=\\w{32}\r?\nexecutedAction=ResetPassword$", result);
+            Assert.True(AccountHasPassword("Nuova#2027"));
+            Assert.Equal(MilleSSO.DoMd5("NUOVA#2027"), Sql("SELECT parola FROM users"));
+        }
+
+        [Fact]
+        public void HelpDeskAndActivationCodesAreReturnedUnlessLoginOnly()
+        {
+            Assert.Equal("HelpDesk", RunLogin(false, On("LoginForm", form => form.Press("helpDeskButton"))));
+            Assert.Equal("ActivationCodes", RunLogin(false, On("LoginForm", form => form.Press("activationCodesButton"))));
+            Assert.Equal("Abort", RunLogin(true, On("LoginForm", form => form.Press("activationCodesButton")),
+                Message("solo con Millewin"), On("LoginForm", form => form.Press("cancelButton"))));
+        }
+
+        [Fact]
+        public void CancelAndTheCloseBoxAbort()
+        {
+            Assert.Equal("Abort", RunLogin(false, On("LoginForm", form => form.Press("cancelButton"))));
+            Assert.Equal("Abort", RunLogin(false, Login("mrossi", "wrong"), Message("Password errata"), On("LoginForm", form => form.Close())));
+        }
+
+        [Fact]
+        public void HostSignupCreatesTheAccount()
+        {
+            Online();
+            string errMsg = null;
+            string password = Ui.Run(() => sso.Signup(User("mrossi"), out errMsg), Signup(Email, null, "Nuova#2026"), Input("codice", () => Code));
+            Assert.Equal("Nuova#2026", password);
+            Assert.Equal("", errMsg);
+            Assert.True(AccountHasPassword("Nuova#2026"));
+        }
+
+        [Fact]
+        public void RefreshTokenRenewsSilentlyOrAsksThePassword()
+        {
+            Online("Rossi#2026");
+            Sql("INSERT INTO user_opzioni VALUES ('MED01', 'email_sso', @p0)", Email);
+            RunLogin(false, Login("mrossi", "Rossi#2026"));
+            string first = sso.SSOTokenValue;
+            Assert.Matches("^\\w{32}$", sso.RefreshToken(true));
+            Assert.NotEqual(first, sso.SSOTokenValue);
+            foreach (string revoked in Directory.GetFiles(Path.Combine(folder, "sso"), "*.refresh"))
+                File.Delete(revoked);
+            string token = Ui.Run(() => sso.RefreshToken(false), Input(Email, () => "Rossi#2026"));
+            Assert.Matches("^\\w{32}$", token);
+            Assert.Equal(token, sso.SSOTokenValue);
+            Assert.Matches("^\\w{32}$", sso.SSORefreshTokenValue);
+        }
+
+        [Fact]
+        public void FailedLoginIsMailedToTheAdministratorAndTheUser()
+        {
+            Sql("INSERT INTO elenco_tabelle VALUES ('prv_mail_admin', '1'), ('adm_mail', 'admin@example.org'), ('prv_mail_utente', '1')");
+            RunLogin(false, Login("mrossi", "wrong"), Message("Password errata"), On("LoginForm", form => form.Close()));
+            Assert.Equal(2, Mails.Length);
+            Assert.Contains(Mails, m => m.Contains("To: admin@example.org") && m.Contains("Tentativo fallito di accesso in MILLEWIN da parte di Rossi, Mario"));
+            Assert.Contains(Mails, m => m.Contains("To: " + Email));
+        }
+
+        [Fact]
+        public void NoCloudUserLogsInLocallyWithoutRegistration()
+        {
+            Online();
+            NoCloud("AAA;" + Cf);
+            Assert.EndsWith("SSOToken=" + Environment.NewLine + "SSORefreshToken=" + Environment.NewLine + "executedAction=Login", RunLogin(false, Login("mrossi", "rossi2026")));
+            Assert.Empty(Mails);
+        }
     }
 }

@@ -39,6 +39,8 @@ namespace MilleSSO.Tests
                 userid, username, flag == 'C' ? MilleSSO.DoMd5(password.ToUpperInvariant()) : flag == 'c' ? MilleSSO.DoMd5(password) : password, flag.ToString(), tipo, cf, Email, daysSinceLogin);
         }
 
+        protected static void NoCloud(string taxCodes) => new DAO.Millewin.PropertiesManager().setResourceForNation("mw_gate", "MILLE_SSO_lista_cf_non_cloud", taxCodes);
+
         protected static object Sql(string sql, params object[] values)
         {
             using (var connection = new NpgsqlConnection(MilleSSO.ConnectionParams.ConnectionString))
@@ -119,7 +121,7 @@ namespace MilleSSO.Tests
                 };
                 timer.Start();
                 T result = call();
-                Assert.Empty(errors);
+                Assert.True(errors.Count == 0, string.Join(Environment.NewLine, errors));
                 Assert.Equal(steps.Length, next);
                 return result;
             }
