@@ -10,10 +10,6 @@ namespace MilleSSO.Tests
     /// <summary>One test a job, run as the example host runs it.</summary>
     public class JobTests : TestBase
     {
-        private readonly MilleSSO sso = new MilleSSO();
-
-        private string RunLogin(bool loginOnly, params Action<Form>[] steps) =>
-            Ui.Run(() => sso.Login("Test", typeof(MilleSSO).Assembly.Location, loginOnly), steps);
 
         [Fact]
         public void LocalLoginListsUsersRefusesEmptyAndWrongPasswordsAndLogsIn()
@@ -40,14 +36,6 @@ namespace MilleSSO.Tests
             Assert.Equal(string.Join(Environment.NewLine, "Login", "userid=MED01", "username=mrossi", "password=ROSSI2026", "SSOToken=", "SSORefreshToken=", "executedAction=Login"), result);
             Assert.Equal(2L, Sql("SELECT count(*) FROM log_accessi WHERE userid = 'MED01'"));
             Assert.Equal("0", Sql("SELECT esito FROM log_accessi WHERE userid = 'MED01' ORDER BY id LIMIT 1"));
-        }
-
-        private void Fill(Form form, string old, string pwd)
-        {
-            form.Type("oldPasswordTextBox", old);
-            form.Type("newPasswordTextBox", pwd);
-            form.Type("confirmPasswordTextBox", pwd);
-            form.Press("okButton");
         }
 
         [Fact]

@@ -8,8 +8,6 @@ namespace MilleSSO.Tests
     /// <summary>The rules and branches the jobs rest on.</summary>
     public class RuleTests : TestBase
     {
-        private readonly MilleSSO sso = new MilleSSO();
-
         [Fact]
         public void VerifyPasswordChecksTheDatabaseAndCountsFailures()
         {
@@ -44,13 +42,6 @@ namespace MilleSSO.Tests
             Assert.Equal(AuthType.Cloud, authType);
             Assert.Equal("Password errata", errMsg);
             Assert.Equal("LOGIN_WEB", Sql("SELECT operazione FROM log_accessi WHERE esito = '0'"));
-        }
-
-        [Fact]
-        public void EmptyPasswordIsRefusedBeforeTheLogin()
-        {
-            Assert.False(Ui.Run(() => MilleSSO.DoChecksOnLogin(" "), Message("Valorizzare il campo password")));
-            Assert.True(MilleSSO.DoChecksOnLogin("x"));
         }
 
         [Theory]
@@ -120,15 +111,8 @@ namespace MilleSSO.Tests
         {
             Online("Rossi#2026");
             Sql("INSERT INTO user_opzioni VALUES ('MED01', 'email_sso', @p0)", Email);
-            string result = Ui.Run(() => sso.Login("Test", typeof(MilleSSO).Assembly.Location, false),
-                On("LoginForm", form =>
-                {
-                    form.Press("changePasswordButton");
-                    form.Type("oldPasswordTextBox", "Rossi#2026");
-                    form.Type("newPasswordTextBox", "Nuova#2027");
-                    form.Type("confirmPasswordTextBox", "Nuova#2027");
-                    form.Press("okButton");
-                }),
+            string result = RunLogin(false,
+                On("LoginForm", form => { form.Press("changePasswordButton"); Fill(form, "Rossi#2026", "Nuova#2027"); }),
                 Input("Inserisci qui il codice", () => "x"), Input("Codice di verifica errato", () => Code), Message("Cambio password effettuato"));
             Assert.EndsWith("executedAction=ChangePassword", result);
             Assert.True(AccountHasPassword("Nuova#2027"));
@@ -162,7 +146,7 @@ namespace MilleSSO.Tests
         public void CancelledRegistrationGoesOnWithTheLocalLogin()
         {
             Online();
-            string result = Ui.Run(() => sso.Login("Test", typeof(MilleSSO).Assembly.Location, false),
+            string result = RunLogin(false,
                 Login("mrossi", "rossi2026"), On("SignupForm", form => form.Press("cancelButton")), Message("REGISTRAZIONE ONLINE ANNULLATA"));
             Assert.Contains("password=rossi2026", result);
             Assert.EndsWith("executedAction=Login", result);
@@ -187,7 +171,7 @@ namespace MilleSSO.Tests
         {
             Sql("UPDATE users SET tipo = @p0", tipo);
             if (online) Online();
-            Assert.Equal("Abort", Ui.Run(() => sso.Login("Test", typeof(MilleSSO).Assembly.Location, false),
+            Assert.Equal("Abort", RunLogin(false,
                 On("LoginForm", form => form.Invoke("ResetPasswordLink_LinkClicked")), Message(message), On("LoginForm", form => form.Close())));
         }
     }

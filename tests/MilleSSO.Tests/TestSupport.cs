@@ -22,6 +22,7 @@ namespace MilleSSO.Tests
         protected const string Cf = "RSSMRA70A01H501U";
         protected const string Email = "mario.rossi@example.org";
         protected readonly string folder = Path.Combine(Path.GetTempPath(), "millesso-test-" + Guid.NewGuid().ToString("N"));
+        protected readonly MilleSSO sso = new MilleSSO();
 
         protected TestBase()
         {
@@ -31,6 +32,18 @@ namespace MilleSSO.Tests
             Environment.SetEnvironmentVariable("MILLESSO_SSO_CODE_MINUTES", null);
             Sql("TRUNCATE users, user_opzioni, elenco_tabelle, log_accessi");
             AddUser("MED01", "mrossi", "rossi2026", "Medico", Cf);
+        }
+
+        protected string RunLogin(bool loginOnly, params Action<Form>[] steps) =>
+            Ui.Run(() => sso.Login("Test", typeof(MilleSSO).Assembly.Location, loginOnly), steps);
+
+        /// <summary>The change password panel: old, new and repeated password, then OK.</summary>
+        protected static void Fill(Form form, string old, string pwd)
+        {
+            form.Type("oldPasswordTextBox", old);
+            form.Type("newPasswordTextBox", pwd);
+            form.Type("confirmPasswordTextBox", pwd);
+            form.Press("okButton");
         }
 
         protected static void AddUser(string userid, string username, string password, string tipo, string cf, char flag = 'C', int daysSinceLogin = 0)
@@ -98,11 +111,17 @@ namespace MilleSSO.Tests
             {
                 timer.Tick += (s, e) =>
                 {
+                    // the product catches what a step throws, so a run whose dialogs never end stops the test host
+                    if (errors.Count > 5 || DateTime.Now > deadline)
+                    {
+                        Console.Error.WriteLine("The dialogs do not end: " + string.Join(Environment.NewLine, errors));
+                        Environment.Exit(1);
+                    }
                     Form top = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible);
                     if (top == null || top == last)
                         return;
                     last = top;
-                    Action<Form> step = next < steps.Length && DateTime.Now < deadline ? steps[next++] : null;
+                    Action<Form> step = next < steps.Length ? steps[next++] : null;
                     // the step runs after the tick, since a dialog that it opens blocks until closed
                     top.BeginInvoke((Action)(() =>
                     {
