@@ -10,7 +10,6 @@ namespace MilleBridge
 {
     public class UserOpzione
     {
-        public string opzione { get; set; }
         public string valore { get; set; }
     }
 
@@ -42,12 +41,12 @@ namespace MilleBridge
         public List<UserOpzione> GetGenericUserOpzioni(string userid, string where)
         {
             var options = new List<UserOpzione>();
-            using (var command = new NpgsqlCommand("SELECT opzione, valore FROM user_opzioni WHERE userid = @userid AND (" + where + ")", connection))
+            using (var command = new NpgsqlCommand("SELECT valore FROM user_opzioni WHERE userid = @userid AND (" + where + ")", connection))
             {
                 command.Parameters.AddWithValue("userid", userid);
                 using (var reader = command.ExecuteReader())
                     while (reader.Read())
-                        options.Add(new UserOpzione { opzione = reader.GetString(0), valore = reader.IsDBNull(1) ? null : reader.GetString(1) });
+                        options.Add(new UserOpzione { valore = reader[0] as string });
             }
             return options;
         }
