@@ -1,5 +1,7 @@
--- Sample users for the example host, after sql/schema.sql. Passwords: admin2026, rossi2026,
+-- Sample users for the example host, after sql/schema.sql; it first empties the tables it names.
+-- Passwords: admin2026, rossi2026,
 -- provvisoria (provisional, to renew at the first login), verdi2026 (inactive for 200 days).
+TRUNCATE users, user_opzioni, elenco_tabelle, log_accessi;
 INSERT INTO users (userid, nomepass, parola, provvisoria_pwd, tipo, nome, cognome, cf, email, datapass, datalog) VALUES
     ('ADMIN', 'admin', upper(md5(upper('admin2026'))), 'C', 'UtenteCustomer', 'Anna', 'Amministratori', 'MMNNNA80A41H501X', 'admin@example.org', now(), now()),
     ('MED01', 'mrossi', upper(md5(upper('rossi2026'))), 'C', 'Medico', 'Mario', 'Rossi', 'RSSMRA70A01H501U', 'mario.rossi@example.org', now(), now()),
