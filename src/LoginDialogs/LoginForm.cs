@@ -203,6 +203,7 @@ namespace LoginDialogs
 				{
 					e.Graphics.DrawString(displayText, font, brush, e.Bounds);
 				}
+				if (font != e.Font) font.Dispose();
 				e.DrawFocusRectangle();
 			}
 		}

@@ -73,7 +73,7 @@ namespace MilleSSO
 
 			// registrazione oggetto attivo
 			Guid clsid = typeof(MilleSSO).GUID;
-			int result = RegisterActiveObject(this, ref clsid, 0, out _registrationId);
+			int result = RegisterActiveObject(this, ref clsid, 1 /* ACTIVEOBJECT_WEAK: the finalizer revokes it */, out _registrationId);
 			if (result != 0)
 				LogHelper?.LogError($"Impossibile registrare l'oggetto come attivo. (result: {result})");
 		}
@@ -83,7 +83,7 @@ namespace MilleSSO
 			// MilleSSO è nella cartelle di installazione MilleFrame della nazione 
 			string comLibraryPath = MilleSSO.GetComLibraryPath("MilleSSO");
 			string assemblyName = new AssemblyName(args.Name).Name + ".dll";
-			string assemblyPath = Path.Combine(comLibraryPath, assemblyName);
+			string assemblyPath = comLibraryPath == null ? null : Path.Combine(comLibraryPath, assemblyName);
 
 			if (File.Exists(assemblyPath))
 				return Assembly.LoadFrom(assemblyPath);
@@ -649,7 +649,11 @@ namespace MilleSSO
 		{
 			try
 			{
-				MilleSSO.DB_UpdatePasswordInLocal(selectedUser, newPwd, false);
+				if (!MilleSSO.DB_UpdatePasswordInLocal(selectedUser, newPwd, false))
+				{
+					errMsg = MilleSSO.MSG_CHANGE_LOCAL_FAILED;
+					return false;
+				}
 				errMsg = string.Empty;
 
 				MilleSSO.LogHelper?.LogInfo($"Cambio password LOCALE riuscito");
@@ -732,10 +736,11 @@ namespace MilleSSO
 		{
 			try
 			{
-				var usrAd = new MilleBridge.Adapter.UserAdapter(ConnectionParams);
-				var userMenuItemList = usrAd.GetList();
-				usrAd.Dispose();
-				return userMenuItemList;
+				using (var usrAd = new MilleBridge.Adapter.UserAdapter(ConnectionParams))
+				{
+					var userMenuItemList = usrAd.GetList();
+					return userMenuItemList;
+				}
 			}
 			catch (Exception ex)
 			{
@@ -768,7 +773,9 @@ namespace MilleSSO
 			{
 				bool isValid = false;
 				try { isValid = ControllaPassword(user, pwd); } catch (Exception ) { }
-				DB_RegisterLoginResult(user, AuthType.Local, isValid, emailForNotificationOfFailedLogin);
+				// a right password that the login checks refuse leaves level and datalog for them to read
+				if (!isValid || DB_DoLoginChecks(user, out _, out _))
+					DB_RegisterLoginResult(user, AuthType.Local, isValid, emailForNotificationOfFailedLogin);
 				return isValid;
 			}
 			catch (Exception ex)
@@ -838,10 +845,14 @@ namespace MilleSSO
 				LogHelper?.LogError(ex.Message, ex);
 			}
 
-			if (!string.IsNullOrWhiteSpace(token))
-				DB_RegisterLoginResult(user, AuthType.Cloud, true, ssoEmail);
-			else if (serverReachable)
-				DB_RegisterLoginResult(user, AuthType.Cloud, false, ssoEmail);
+			try
+			{
+				if (!string.IsNullOrWhiteSpace(token))
+					DB_RegisterLoginResult(user, AuthType.Cloud, true, ssoEmail);
+				else if (serverReachable)
+					DB_RegisterLoginResult(user, AuthType.Cloud, false, ssoEmail);
+			}
+			catch (Exception) { }  // logged by DB_RegisterLoginResult; the login goes on
 
 			return token;
 		}

@@ -27,8 +27,8 @@ namespace MilleSSO
             string cfNoCloud = (string)ManagerProxy.getInstance().PropertiesManager.getResourceForNation("mw_gate", "MILLE_SSO_lista_cf_non_cloud");
             // A missing list or missing tax code yields false; the match is a substring test, so
             // the list needs no fixed separator.
-            var isContains = cfNoCloud?.Contains(((IPdsUser)user).CodiceFiscale)
-                ?? false;
+            var isContains = !string.IsNullOrEmpty(((IPdsUser)user).CodiceFiscale) && (cfNoCloud?.Contains(((IPdsUser)user).CodiceFiscale)
+                ?? false);
             if (isContains) MilleSSO.LogHelper?.LogInfo("MilleSSO: utente escluso da registro dalla gestione Cloud (mw_gate/MILLE_SSO_lista_cf_non_cloud)", null, "");
             return isContains;
         }

@@ -17,6 +17,8 @@ namespace MilleSSO.Tests
             AddUser("ADMIN", "admin", "x", "UtenteCustomer", "CF0");
             AddUser("MED02", "abianchi", "x", "Medico", "CF2", daysSinceLogin: 200);
             AddUser("OPER1", "operatore", "x", "Operatore", "CF3");
+            Sql("INSERT INTO elenco_tabelle VALUES ('prv_disabilita_utente', '1'), ('prv_max_tentativi', '3')");
+            Sql("UPDATE users SET level = 3 WHERE userid = 'ADMIN'");
             new DAO.Millewin.PropertiesManager().setResourceForNation("", "ultimo_utente", "mrossi");
             string[] items = null;
             string result = RunLogin(false,
@@ -29,10 +31,15 @@ namespace MilleSSO.Tests
                 Message("Valorizzare il campo password"),
                 Login("mrossi", "wrong"),
                 Message("Password errata"),
+                Login("admin", "x"), Message("Troppi tentativi"),
+                Login("abianchi", "x"), Message("inattivo"),
                 Login("mrossi", "ROSSI2026"));
 
             Assert.Equal(new[] { "admin", "mrossi", "abianchi" }, items.Select(i => i.Split('(', ')')[1]).ToArray());
             Assert.EndsWith("INATTIVO", items[2]);
+            // the right password of a blocked or inactive user leaves them so
+            Assert.Equal(3, Sql("SELECT level FROM users WHERE userid = 'ADMIN'"));
+            Assert.True(User("abianchi").IsInactive());
             Assert.Equal(string.Join(Environment.NewLine, "Login", "userid=MED01", "username=mrossi", "password=ROSSI2026", "SSOToken=", "SSORefreshToken=", "executedAction=Login"), result);
             Assert.Equal(2L, Sql("SELECT count(*) FROM log_accessi WHERE userid = 'MED01'"));
             Assert.Equal("0", Sql("SELECT esito FROM log_accessi WHERE userid = 'MED01' ORDER BY id LIMIT 1"));
@@ -43,7 +50,10 @@ namespace MilleSSO.Tests
         {
             Online("Rossi#2026");
             Sql("INSERT INTO user_opzioni VALUES ('MED01', 'email_sso', @p0)", Email);
-            string result = RunLogin(false, Login("mrossi", "Rossi#2026"));
+            Sql("INSERT INTO elenco_tabelle VALUES ('prv_mail_utente', '1')");
+            // the outbox is a file, so the mail server refuses the notice of the failed login
+            Environment.SetEnvironmentVariable("MILLESSO_OUTBOX", typeof(MilleSSO).Assembly.Location);
+            string result = RunLogin(false, Login("mrossi", "wrong"), Message("Password errata"), Login("mrossi", "Rossi#2026"));
             Assert.Matches("SSOToken=\\w{32}\r?\nSSORefreshToken=\\w{32}\r?\nexecutedAction=Login$", result);
             Assert.Equal(MilleSSO.DoMd5("ROSSI#2026"), Sql("SELECT parola FROM users"));
         }
@@ -62,7 +72,10 @@ namespace MilleSSO.Tests
         public void ChangePasswordFromTheDialogStoresTheNewOneLocally()
         {
             Online();
-            string result = RunLogin(false, On("LoginForm", form => { form.Press("changePasswordButton"); Fill(form, "rossi2026", "nuova2026"); }),
+            string result = RunLogin(false,
+                On("LoginForm", form => { Sql("ALTER TABLE users ADD CONSTRAINT unchanged CHECK (parola = upper(md5('ROSSI2026')))"); form.Press("changePasswordButton"); Fill(form, "rossi2026", "nuova2026"); }),
+                Message("Cambio password fallito"),
+                On("LoginForm", form => { Sql("ALTER TABLE users DROP CONSTRAINT unchanged"); Fill(form, "rossi2026", "nuova2026"); }),
                 Message("Cambio password effettuato"));
             Assert.EndsWith("password=nuova2026" + Environment.NewLine + "SSOToken=" + Environment.NewLine + "SSORefreshToken=" + Environment.NewLine + "executedAction=ChangePassword", result);
             Assert.Equal(MilleSSO.DoMd5("NUOVA2026"), Sql("SELECT parola FROM users"));

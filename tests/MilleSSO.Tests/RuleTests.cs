@@ -95,13 +95,14 @@ namespace MilleSSO.Tests
         }
 
         [Theory]
-        [InlineData("MED02", "Operatore", "", true)]
-        [InlineData("DEMO_3Q", "Medico", "", true)]
-        [InlineData("MED02", "Medico", "AAA,CF2", true)]
-        [InlineData("MED02", "Medico", "AAA", false)]
-        public void NoCloudUsers(string userid, string tipo, string list, bool noCloud)
+        [InlineData("MED02", "Operatore", "CF2", "", true)]
+        [InlineData("DEMO_3Q", "Medico", "CF2", "", true)]
+        [InlineData("MED02", "Medico", "CF2", "AAA,CF2", true)]
+        [InlineData("MED02", "Medico", "CF2", "AAA", false)]
+        [InlineData("MED02", "Medico", null, "AAA", false)]
+        public void NoCloudUsers(string userid, string tipo, string cf, string list, bool noCloud)
         {
-            AddUser(userid, "other", "x", tipo, "CF2");
+            AddUser(userid, "other", "x", tipo, cf);
             NoCloud(list);
             Assert.Equal(noCloud, User("other").IsNoCloud());
         }

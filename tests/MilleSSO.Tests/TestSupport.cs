@@ -30,6 +30,7 @@ namespace MilleSSO.Tests
             Environment.SetEnvironmentVariable("MILLESSO_OUTBOX", Path.Combine(folder, "outbox"));
             Environment.SetEnvironmentVariable("MILLESSO_SSO_DIR", null);
             Environment.SetEnvironmentVariable("MILLESSO_SSO_CODE_MINUTES", null);
+            Sql("ALTER TABLE users DROP CONSTRAINT IF EXISTS unchanged");
             Sql("TRUNCATE users, user_opzioni, elenco_tabelle, log_accessi");
             AddUser("MED01", "mrossi", "rossi2026", "Medico", Cf);
         }
@@ -49,7 +50,7 @@ namespace MilleSSO.Tests
         protected static void AddUser(string userid, string username, string password, string tipo, string cf, char flag = 'C', int daysSinceLogin = 0)
         {
             Sql("INSERT INTO users (userid, nomepass, parola, provvisoria_pwd, tipo, nome, cognome, cf, email, datapass, datalog) VALUES (@p0, @p1, @p2, @p3, @p4, 'Mario', 'Rossi', @p5, @p6, now(), now() - @p7 * interval '1 day')",
-                userid, username, flag == 'C' ? MilleSSO.DoMd5(password.ToUpperInvariant()) : flag == 'c' ? MilleSSO.DoMd5(password) : password, flag.ToString(), tipo, cf, Email, daysSinceLogin);
+                userid, username, flag == 'C' ? MilleSSO.DoMd5(password.ToUpperInvariant()) : flag == 'c' ? MilleSSO.DoMd5(password) : password, flag.ToString(), tipo, (object)cf ?? DBNull.Value, Email, daysSinceLogin);
         }
 
         protected static void NoCloud(string taxCodes) => new DAO.Millewin.PropertiesManager().setResourceForNation("mw_gate", "MILLE_SSO_lista_cf_non_cloud", taxCodes);
