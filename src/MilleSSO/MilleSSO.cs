@@ -899,20 +899,20 @@ namespace MilleSSO
 				{
 					ssoAM.SendVerifyMail(ssoEmail, WebProxy);
 					// l'utente inserisce il codice di verifica
-					string message1 = string.Empty;
-					string message2 = string.Empty;
+					string ssoCode = string.Empty;
+					string retryMessage = string.Empty;
 					bool changePwdCanceled = false;
 					bool goAhead = false;
 					do
 					{
-						string message = (goAhead) ? message2 + askForCode : sentEmailMessage + askForCode;
+						string message = (goAhead) ? retryMessage + askForCode : sentEmailMessage + askForCode;
 						goAhead = false;
 						try
 						{
-							message1 = Eu.Teltaza.MilleCommons.Utility.TopMostMessageBox.ShowInputBox(message, "Attenzione", MessageBoxButtons.OKCancel, "", "", -1, true, "", false).Trim();
-							if (!string.IsNullOrWhiteSpace(message1))
+							ssoCode = Eu.Teltaza.MilleCommons.Utility.TopMostMessageBox.ShowInputBox(message, "Attenzione", MessageBoxButtons.OKCancel, "", "", -1, true, "", false).Trim();
+							if (!string.IsNullOrWhiteSpace(ssoCode))
 							{
-								ssoAM.ChangePwd(ssoEmail, newPwd, message1, WebProxy);
+								ssoAM.ChangePwd(ssoEmail, newPwd, ssoCode, WebProxy);
 								success = true;
 							}
 							else
@@ -925,13 +925,13 @@ namespace MilleSSO
 						{
 							if (ex.Message?.Contains("non è corretto") ?? false)
 							{
-								message2 = "ATTENZIONE! Codice di verifica errato." + newLine4 + sentEmailMessage;
+								retryMessage = "ATTENZIONE! Codice di verifica errato." + newLine4 + sentEmailMessage;
 								goAhead = true;
 							}
 							else if (ex.Message?.Contains("non è più valido") ?? false)
 							{
 								ssoAM.SendVerifyMail(ssoEmail, WebProxy);
-								message2 = "ATTENZIONE! Codice di verifica scaduto.\n\nTi abbiamo inviato un'altra email\ncon un nuovo codice di verifica.." + newLine4;
+								retryMessage = "ATTENZIONE! Codice di verifica scaduto.\n\nTi abbiamo inviato un'altra email\ncon un nuovo codice di verifica.." + newLine4;
 								goAhead = true;
 							}
 							else if (ex.Message?.Contains("password does not comply with password complexity requirements") ?? false)
@@ -976,12 +976,12 @@ namespace MilleSSO
 					ssoAM.SendVerifyMail(ssoEmail, WebProxy);
 					// l'utente inserisce il codice di verifica
 					string ssoCode = string.Empty;
-					string message2 = string.Empty;
-					bool changePwdCanceled = false;
+					string retryMessage = string.Empty;
+					bool signupCanceled = false;
 					bool goAhead = false;
 					do
 					{
-						string message = (goAhead) ? message2 + askForCode : sentEmailMessage + askForCode;
+						string message = (goAhead) ? retryMessage + askForCode : sentEmailMessage + askForCode;
 						goAhead = false;
 						try
 						{
@@ -993,20 +993,20 @@ namespace MilleSSO
 							}
 							else
 							{
-								changePwdCanceled = true;
+								signupCanceled = true;
 							}
 						}
 						catch (Exception ex)
 						{
 							if (ex.Message?.Contains("non è corretto") ?? false)
 							{
-								message2 = "ATTENZIONE! Codice di verifica errato." + newLine4 + sentEmailMessage;
+								retryMessage = "ATTENZIONE! Codice di verifica errato." + newLine4 + sentEmailMessage;
 								goAhead = true;
 							}
 							else if (ex.Message?.Contains("non è più valido") ?? false)
 							{
 								ssoAM.SendVerifyMail(ssoEmail, WebProxy);
-								message2 = "ATTENZIONE! Codice di verifica scaduto.\n\nTi abbiamo inviato un'altra email\ncon un nuovo codice di verifica.." + newLine4;
+								retryMessage = "ATTENZIONE! Codice di verifica scaduto.\n\nTi abbiamo inviato un'altra email\ncon un nuovo codice di verifica.." + newLine4;
 								goAhead = true;
 							}
 							else
@@ -1014,7 +1014,7 @@ namespace MilleSSO
 						}
 					} while (goAhead);
 
-					if (!changePwdCanceled)
+					if (!signupCanceled)
 					{
 						success = false;
 
