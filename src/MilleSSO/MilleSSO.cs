@@ -145,8 +145,7 @@ namespace MilleSSO
 			WebProxy = DAO.Millewin.DaoTools.GetProxy(ConnectionParams);
 
 			// Combo utenti con selezione ultimo utente loggato
-			List<Beans.IUser> userMenuItemList = MilleSSO.DB_GetUsersList();
-			List<Beans.IUser> usersList = userMenuItemList
+			List<Beans.IUser> usersList = MilleSSO.DB_GetUsersList()
 				?.Where(u => u.Tipo == Eu.Teltaza.MilleCommons.Beans.TipoUtente.UtenteCustomer || u.Tipo == Eu.Teltaza.MilleCommons.Beans.TipoUtente.UtenteSimmetrica || u.Tipo == Eu.Teltaza.MilleCommons.Beans.TipoUtente.Medico || u.Tipo == Eu.Teltaza.MilleCommons.Beans.TipoUtente.FarmacistaCentraleAcquisti || u.Tipo == Eu.Teltaza.MilleCommons.Beans.TipoUtente.UtenteBackupAmministrativo)
 				?.OrderBy(u => u.Tipo != Eu.Teltaza.MilleCommons.Beans.TipoUtente.UtenteCustomer)
 				.ThenBy(u => u.IsInactive())
@@ -738,8 +737,7 @@ namespace MilleSSO
 			{
 				using (var usrAd = new MilleBridge.Adapter.UserAdapter(ConnectionParams))
 				{
-					var userMenuItemList = usrAd.GetList();
-					return userMenuItemList;
+					return usrAd.GetList();
 				}
 			}
 			catch (Exception ex)
@@ -802,7 +800,7 @@ namespace MilleSSO
 							throw new Exception("Login Fallito");
 						}
 					}
-					else if (DoMd5(user.PasswordCriptataCaseSensitive ? password : password.ToUpperInvariant()).ToString().ToUpperInvariant() != user.Password.ToUpperInvariant())
+					else if (DoMd5(user.PasswordCriptataCaseSensitive ? password : password.ToUpperInvariant()).ToUpperInvariant() != user.Password.ToUpperInvariant())
 					{
 						throw new Exception("Login Fallito");
 					}
@@ -839,7 +837,7 @@ namespace MilleSSO
 				else
 				{
 					serverReachable = false;
-					errMsg = ex.InnerException?.Message ?? ex?.Message;
+					errMsg = ex.InnerException?.Message ?? ex.Message;
 				}
 
 				LogHelper?.LogError(ex.Message, ex);
@@ -1395,7 +1393,6 @@ namespace MilleSSO
 
 		public static string DoMd5(string pwdToSave)
 		{
-			string res = default(string);
 			using (var md5 = MD5.Create())
 			{
 				byte[] computedHash = md5.ComputeHash(System.Text.Encoding.Default.GetBytes(pwdToSave));
@@ -1405,9 +1402,8 @@ namespace MilleSSO
 					sb.Append(computedHash[i].ToString("X2"));
 				}
 
-				res = sb.ToString();
+				return sb.ToString();
 			}
-			return res;
 		}
 		#endregion Helpers & MD5 function
 	}
