@@ -207,29 +207,29 @@ namespace MilleSSO
 
 				if (!(new[] { SelectedAction.HelpDesk, SelectedAction.ActivationCodes }.Contains(selectedAction) & loginOnly))
 					break;
-				}
+			}
 
 			string executedAction = (new[] { SelectedAction.Login, SelectedAction.ChangePassword, SelectedAction.ResetPassword, SelectedAction.Signup }).Contains(selectedAction)
 				? "Login"
 				: selectedAction.ToString();
 
-				// Se abbiamo password valida e online, recuperiamo il token dal IdP "Microsoft Identity Platform"
-				if (!string.IsNullOrWhiteSpace(returnedPassword) && MilleSSO.authType == AuthType.Cloud && string.IsNullOrEmpty(MilleSSO.SSOToken))
+			// Se abbiamo password valida e online, recuperiamo il token dal IdP "Microsoft Identity Platform"
+			if (!string.IsNullOrWhiteSpace(returnedPassword) && MilleSSO.authType == AuthType.Cloud && string.IsNullOrEmpty(MilleSSO.SSOToken))
+			{
+				using (DAO_BASE.SSOAccountManager am = new DAO_BASE.SSOAccountManager(lastUsedUser.IdMw.IdStr))
 				{
-					using (DAO_BASE.SSOAccountManager am = new DAO_BASE.SSOAccountManager(lastUsedUser.IdMw.IdStr))
+					try
 					{
-						try
-						{
 						string username = string.IsNullOrWhiteSpace(loginForm.GetUserEmail()) ? MilleSSO.GetSsoEmailFromLocal(lastUsedUser) : loginForm.GetUserEmail();
 						MilleSSO.SSOToken = am.GetAccessTokenByUserAndPwd(username, returnedPassword, DAO_BASE.SSOAccountManager.CachingMode.Milleserver, ref refToken);
-							MilleSSO.SSORefreshToken = refToken;
-						}
-						catch (Exception ex)
-						{
-							MilleSSO.LogHelper?.LogError("Errore durante il recupero del token", ex);
-						}
+						MilleSSO.SSORefreshToken = refToken;
+					}
+					catch (Exception ex)
+					{
+						MilleSSO.LogHelper?.LogError("Errore durante il recupero del token", ex);
 					}
 				}
+			}
 
 			if (!string.IsNullOrEmpty(MilleSSO.SSOToken))
 			{
@@ -581,7 +581,7 @@ namespace MilleSSO
 			}
 			else
 			{
-			bool success = MilleSSO.VerifyPassword_CLOUD(selectedUser, ssoEmail, pwd, out bool serverReachable, out errMsg);
+				bool success = MilleSSO.VerifyPassword_CLOUD(selectedUser, ssoEmail, pwd, out bool serverReachable, out errMsg);
 				if (serverReachable)
 				{
 					authType = AuthType.Cloud;
@@ -591,8 +591,8 @@ namespace MilleSSO
 				// Fallback su autenticazione locale se MS Identity non è raggiungibile
 				MilleSSO.LogHelper?.LogError($"Server non raggiungibile: provo a proseguire con l'autenticazione locale");
 				authType = AuthType.Local;
-			return MilleSSO.VerifyPassword_LOCAL(selectedUser, ssoEmail, pwd, out errMsg);
-		}
+				return MilleSSO.VerifyPassword_LOCAL(selectedUser, ssoEmail, pwd, out errMsg);
+			}
 		}
 
 		public static bool VerifyPassword_LOCAL(Beans.IUser selectedUser, string emailForNotificationOfFailedLogin, string pwd, out string errMsg)
@@ -612,7 +612,7 @@ namespace MilleSSO
 		}
 		private static bool VerifyPassword_CLOUD(Beans.IUser selectedUser, string ssoEmail, string pwd, out bool serverReachable, out string errMsg)
 		{
-		string token = MilleSSO.WEB_VerifyPasswordOnCloud(selectedUser, ssoEmail, pwd, out serverReachable, out string refreshToken, out errMsg);
+			string token = MilleSSO.WEB_VerifyPasswordOnCloud(selectedUser, ssoEmail, pwd, out serverReachable, out string refreshToken, out errMsg);
 			if (!string.IsNullOrWhiteSpace(token))
 			{
 				MilleSSO.SSOToken = token;
@@ -686,7 +686,7 @@ namespace MilleSSO
 			{
 				// se non ha email in locale, prova a recupero email da CRM healtBook e se riuscito la salva nei user_options
 				const string optionWhere2 = " opzione = 'email_healtbook' ";
-			ssoEmail = DB_GetUserOpzione(selectedUser.IdMw, optionWhere2);
+				ssoEmail = DB_GetUserOpzione(selectedUser.IdMw, optionWhere2);
 				if (!string.IsNullOrWhiteSpace(ssoEmail))
 					MilleSSO.DB_SetUserOpzione(selectedUser.IdMw, ssoEmail, "email_sso");
 			}
@@ -986,7 +986,7 @@ namespace MilleSSO
 							ssoCode = Eu.Teltaza.MilleCommons.Utility.TopMostMessageBox.ShowInputBox(message, "Attenzione", MessageBoxButtons.OKCancel, "", "", -1, true, "", false).Trim();
 							if (!string.IsNullOrWhiteSpace(ssoCode))
 							{
-							ssoAM.CheckControlCode(ssoEmail, ssoCode, WebProxy);
+								ssoAM.CheckControlCode(ssoEmail, ssoCode, WebProxy);
 								success = true;
 							}
 							else
