@@ -5,7 +5,7 @@ using static MilleSSO.Tests.Ui;
 
 namespace MilleSSO.Tests
 {
-    /// <summary>The rules and branches the jobs rest on.</summary>
+    /// <summary>The rules and branches that those runs rest on.</summary>
     public class RuleTests : TestBase
     {
         [Fact]

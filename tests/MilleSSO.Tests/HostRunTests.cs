@@ -7,8 +7,8 @@ using static MilleSSO.Tests.Ui;
 
 namespace MilleSSO.Tests
 {
-    /// <summary>One test a job, run as the example host runs it.</summary>
-    public class JobTests : TestBase
+    /// <summary>What a host and its users do, one test each, run as the example host runs it.</summary>
+    public class HostRunTests : TestBase
     {
 
         [Fact]
