@@ -9,7 +9,7 @@ using MilleSSO;
 
 namespace LoginDialogs
 {
-    internal class LoginForm : Form
+	internal class LoginForm : Form
 	{
 		private SelectedAction selectedAction;
 		public SelectedAction GetSelectedAction() { return this.selectedAction; }
@@ -145,21 +145,21 @@ namespace LoginDialogs
 			this.DialogResult = DialogResult.OK;
 		}
 
-        private void ActivationCodesButton_Click(object sender, EventArgs e)
+		private void ActivationCodesButton_Click(object sender, EventArgs e)
 		{
 			this.SetSelectedAction(SelectedAction.ActivationCodes);
 			this.SetPassword(string.Empty);
 			this.DialogResult = DialogResult.OK;
 		}
 
-        private void SignupLink_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
+		private void SignupLink_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
 		{
 			this.SetSelectedAction(SelectedAction.Signup);
 			this.SetPassword(string.Empty);
 			this.DialogResult = DialogResult.OK;
 		}
 
-        private void LoginForm_FormClosing(object sender, FormClosingEventArgs e)
+		private void LoginForm_FormClosing(object sender, FormClosingEventArgs e)
 		{
 			if (e.CloseReason.Equals(CloseReason.UserClosing)) { e.Cancel = false; }
 		}
@@ -260,14 +260,14 @@ namespace LoginDialogs
 #region Designer generated code
 		private IContainer components = null;
 
-        private Panel loginPanel;
-        private GroupBox accountGroupBox;
-        private ComboBox userComboBox;
+		private Panel loginPanel;
+		private GroupBox accountGroupBox;
+		private ComboBox userComboBox;
 		private TextBox passwordTextBox;
 		private Label passwordLabel;
 		private Label userLabel;
-        private GroupBox infoGroupBox;
-        private Label titleLabel;
+		private GroupBox infoGroupBox;
+		private Label titleLabel;
 		private Label noteLabel;
 		private Label subtitleLabel;
 		private Label descriptionLabel;
@@ -278,8 +278,8 @@ namespace LoginDialogs
 		private Button okButton;
 		private Button cancelButton;
 		private CheckBox showPasswordCheckBox;
-        private Panel changePasswordPanel;
-        private GroupBox changePasswordGroupBox;
+		private Panel changePasswordPanel;
+		private GroupBox changePasswordGroupBox;
 		private CheckBox showNewPasswordsCheckBox;
 		private TextBox confirmPasswordTextBox;
 		private Label confirmPasswordLabel;
@@ -290,9 +290,9 @@ namespace LoginDialogs
 		private LinkLabel resetPasswordLinkLabel;
 
 		private void InitializeComponent()
-        {
-            ComponentResourceManager resources = new ComponentResourceManager(typeof(LoginForm));
-            this.loginPanel = new Panel();
+		{
+			ComponentResourceManager resources = new ComponentResourceManager(typeof(LoginForm));
+			this.loginPanel = new Panel();
 			this.infoGroupBox = new GroupBox();
 			this.activationCodesButton = new Button();
 			this.helpDeskButton = new Button();
@@ -607,7 +607,7 @@ namespace LoginDialogs
 			this.changePasswordGroupBox.ResumeLayout(false);
 			this.changePasswordGroupBox.PerformLayout();
 			this.ResumeLayout(false);
-        }
+		}
 #endregion
 	}
 }
